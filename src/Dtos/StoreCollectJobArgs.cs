@@ -1,0 +1,37 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace QuaviNia.XTime.Store.Tasks.Dtos
+{
+    /// <summary>
+    /// 门店抓取参数
+    /// </summary>
+    public class StoreCollectJobArgs
+    {
+        /// <summary>
+        /// 租户ID
+        /// </summary>
+        public Guid? TenantId { get; set; }
+        /// <summary>
+        /// 渠道ID
+        /// </summary>
+        public Guid ChannelId { get; set; }
+        /// <summary>
+        /// 抓取数量
+        /// </summary>
+        [Range(1, 100)]
+        public int TaskCount { get; set; }
+        /// <summary>
+        /// 编号前缀
+        /// </summary>
+        public string CodePre { get; set; }
+        /// <summary>
+        /// 应用客户端ID
+        /// </summary>
+        public Guid ApplicationClientId { get; set; }
+        /// <summary>
+        /// 环境渠道ID
+        /// </summary>
+        public Guid HuanJingChannelId { get; set; }
+    }
+}

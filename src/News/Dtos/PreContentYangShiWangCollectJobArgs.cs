@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using QuaviNia.XTime.Common;
+using QuaviNia.XTime.Common.Enums;
+using QuaviNia.XTime.Common.Utils;
+using QuaviNia.XTime.Spider.Spider;
+using QuaviNia.XTime.Spider.Application.Contracts;
+using Volo.Abp.Domain.Repositories;
+using QuaviNia.XTime.Spider.Domain;
+using Volo.Abp.Uow;
+
+namespace QuaviNia.XTime.Store.Tasks.News.Dtos
+{
+    /// <summary>
+    /// 央视网-采集imp文章参数
+    /// </summary>
+    public class PreContentYangShiWangCollectJobArgs
+    {
+        /// <summary>
+        /// 租户ID
+        /// </summary>
+        public Guid? TenantId { get; set; }
+        /// <summary>
+        /// 渠道ID
+        /// </summary>
+        public Guid ChannelId { get; set; }
+        /// <summary>
+        /// 抓取数量
+        /// </summary>
+        [Range(1, 100)]
+        public int TaskCount { get; set; }
+        /// <summary>
+        /// 编号前缀
+        /// </summary>
+        public string CodePre { get; set; }
+        /// <summary>
+        /// 应用客户端ID
+        /// </summary>
+        public Guid ApplicationClientId { get; set; }
+        
+        /// <summary>
+        /// 开始页码
+        /// </summary>
+
+        public int StartPageIndex {  get; set; }   
+
+        /// <summary>
+        /// 结束页码
+        /// </summary>
+
+        public int EndPageIndex { get; set; }
+
+        /// <summary>
+        /// 来源站ID
+        /// </summary>
+
+        public Guid SourceSiteId { get; set; }
+
+        /// <summary>
+        ///  关键词
+        /// </summary>
+        
+        public List<String> Keywords { get; set; }=new List<string>();
+    }
+}
