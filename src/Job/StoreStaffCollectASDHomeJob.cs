@@ -25,7 +25,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job
     [DisallowConcurrentExecution]
     public class StoreStaffCollectASDHomeJob : IJob
     {
-        private readonly ILogger<StoreCollectASDHomeJob> _logger;
+        private readonly ILogger<StoreStaffCollectASDHomeJob> _logger;
         private readonly ICurrentTenant _currentTenant;
         private readonly UnitOfWorkManager _unitOfWorkManager;
         private readonly IStoresRepository _storesRepository;
@@ -54,7 +54,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job
         StoreStaffCollectJobArgs args = new StoreStaffCollectJobArgs();
 
         public StoreStaffCollectASDHomeJob(
-            ILogger<StoreCollectASDHomeJob> logger,
+            ILogger<StoreStaffCollectASDHomeJob> logger,
             ICurrentTenant currentTenant,
             UnitOfWorkManager unitOfWorkManager,
             IStoresRepository storesRepository,

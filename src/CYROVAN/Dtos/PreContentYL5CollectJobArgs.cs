@@ -1,12 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using QuaviNia.XTime.Common;
-using QuaviNia.XTime.Common.Enums;
-using QuaviNia.XTime.Common.Utils;
 using QuaviNia.XTime.Spider.Spider;
-using QuaviNia.XTime.Spider.Application.Contracts;
 using Volo.Abp.Domain.Repositories;
-using QuaviNia.XTime.Spider.Domain;
 using Volo.Abp.Uow;
 
 namespace QuaviNia.XTime.Store.Tasks.CYROVAN.Dtos

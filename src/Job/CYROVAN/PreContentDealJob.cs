@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Quartz;
-using Soda.Http.Headers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,21 +13,15 @@ using QuaviNia.XTime.CMS.Article.Admin.Dtos;
 using QuaviNia.XTime.CMS.Article.Manager;
 using QuaviNia.XTime.CMS.Enum.Article;
 using QuaviNia.XTime.Common.ComponentModel;
-using QuaviNia.XTime.Common.DtoValidation;
 using QuaviNia.XTime.Common.Helper.Net;
-using QuaviNia.XTime.Common.Http;
 using QuaviNia.XTime.Helper;
-using QuaviNia.XTime.Personage.Enum.Personage;
 using QuaviNia.XTime.Site.Common;
 using QuaviNia.XTime.Site.File;
 using QuaviNia.XTime.Site.File.Admin.Dtos;
 using QuaviNia.XTime.Site.Site;
 using QuaviNia.XTime.Spider.Enum;
 using QuaviNia.XTime.Spider.Spider;
-using QuaviNia.XTime.Spider.Spider.BaiduSpider.Dtos;
-using QuaviNia.XTime.Spider.Spider.IpIpSpider.Dtos;
 using QuaviNia.XTime.Spider.Spider.Manager;
-using QuaviNia.XTime.Spider.Spider.PageContentAnalyze;
 using QuaviNia.XTime.Store.Article;
 using QuaviNia.XTime.Store.Enum.Store;
 using QuaviNia.XTime.Store.Site;
@@ -354,7 +347,7 @@ public class PreContentDealJob(
                                         }
 
                                         //添加环境展示
-                                        Articles show = await articlesManager.CreateAsync(args.ShowChannelId, "环境展示",
+                                        QuaviNia.XTime.CMS.Article.Articles show = await articlesManager.CreateAsync(args.ShowChannelId, "环境展示",
                                             "环境展示", string.Empty, string.Empty, string.Empty, imageUrl,
                                             imageUrl, store.Name + "环境展示", store.Name + "环境展示",
                                             store.Name + "环境展示", store.Name + "环境展示",
