@@ -2,6 +2,7 @@ using System.Net;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Quartz;
 using QuaviNia.XTime.EntityFrameworkCore;
@@ -69,6 +70,7 @@ namespace QuaviNia.XTime.Store.Tasks.Tests
     {
         public static readonly Guid TenantId = Guid.Parse("3a1f2b4c-5d6e-4f70-8192-a3b4c5d6e7f8");
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "xtime-" + Guid.NewGuid());
+        private static readonly ILoggerFactory Logs = new LoggerFactory();
         private readonly string _jobName;
         private readonly IDisposable _tenantScope;
         public ServiceProvider Services { get; }
@@ -90,7 +92,8 @@ namespace QuaviNia.XTime.Store.Tasks.Tests
                 ["Jobs:0:Cron"] = "0 0 0 1 1 ? 2099",
                 ["Jobs:0:JobParam"] = jobParam as string ?? JsonConvert.SerializeObject(jobParam)
             }).Build();
-            var services = new ServiceCollection().AddLogging();
+            // Quartz keeps the first logger factory it is given, so every run shares one.
+            var services = new ServiceCollection().AddSingleton<ILoggerFactory>(Logs).AddLogging();
             StoreTasksModule.ConfigureServices(services, configuration);
             Services = services.BuildServiceProvider();
             StoreTasksModule.CreateSchema(Services);
@@ -103,7 +106,7 @@ namespace QuaviNia.XTime.Store.Tasks.Tests
         {
             using var db = Db();
             db.AddRange(entities);
-            db.SaveChanges();
+            db.SaveChangesAsync().GetAwaiter().GetResult();
         }
 
         public async Task RunAsync()

@@ -278,10 +278,7 @@ IStoresAdminAppService storesAdminAppService)
                     var currentProvince = zhiXiaShi.FirstOrDefault(x => x == diQuList[0]);
                     if (currentProvince != null)
                     {
-                        // The county lookup uses the second text only when it also appears in this
-                        // list. Otherwise currentCity is null and no county matches, so CountyId
-                        // stays 0.
-                        var currentCity = zhiXiaShi.FirstOrDefault(x => x == diQuList[1]);
+                        var currentCity = diQuList[1];
                         var provinceRegion = regions.FirstOrDefault(x => x.Name == (currentProvince + "市") && x.Level == 1);
                         if (provinceRegion != null)
                         {
