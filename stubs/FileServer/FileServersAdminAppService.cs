@@ -16,7 +16,7 @@ namespace QuaviNia.XTime.Site.File
                 return null;
             }
 
-            var path = Path.Combine(configuration["FileServer:Path"], request.FileName);
+            var path = Path.Join(configuration["FileServer:Path"], request.FileName);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             await System.IO.File.WriteAllBytesAsync(path, bytes);
             return new UploadFileResponse { FileServerUrl = configuration["FileServer:Url"], FileName = request.FileName };

@@ -214,20 +214,18 @@ namespace QuaviNia.XTime.Store.Tasks.Job.CYROVAN
                     var diZhi = _regexHelper.GetMaches(detailHtml, diZhiRegex, "text");
                     // Matching tries three things in order: a case-insensitive name match, then an
                     // exact AddressDetail match, then the Address field. For the last one, the
-                    // address is cut to start at "省" when that character is present. For example,
-                    // "浙江省杭州市…" becomes "省杭州市…", because the cut keeps "省" itself.
+                    // address is cut after "省" when that character is present. For example,
+                    // "浙江省杭州市…" becomes "杭州市…".
                     var store = await _storesRepository.FirstOrDefaultAsync(x => x.Name.ToLower() == title.Trim().ToLower());
                     if (store == null && !string.IsNullOrEmpty(title))
                     {
                         store = await _storesRepository.FirstOrDefaultAsync(x => x.AddressDetail == diZhi);
                         if (store == null)
                         {
-                            // diZhi is null or empty when the address pattern doesn't match the
-                            // page. In that case this line throws, the catch below logs the error,
-                            // and nothing is saved.
+                            // diZhi is empty when the address pattern doesn't match the page.
                             if (diZhi.IndexOf("省") > -1)
                             {
-                                diZhi= diZhi.Substring(diZhi.IndexOf("省"));
+                                diZhi= diZhi.Substring(diZhi.IndexOf("省") + 1);
                             }
                             store = await _storesRepository.FirstOrDefaultAsync(x => x.Address == diZhi);
                         }
@@ -243,6 +241,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.CYROVAN
                     // (unprocessed) and stores the full detail HTML for review.
                     PreContentsCreateRequestDto requestDto = new PreContentsCreateRequestDto()
                     {
+                        ChannelId = args.ChannelId,
                         Code = code,
                         Content = detailHtml,
                         CorrespondingID = store == null ? null : store.Id,
