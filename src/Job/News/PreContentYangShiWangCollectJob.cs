@@ -253,6 +253,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
                     //2.3创建采集数据
                     var requestDto = new PreContentsCreateRequestDto
                     {
+                        ChannelId = args.ChannelId,
                         Code = code,
                         Content = newsBlockPart + detailHtml,
                         CorrespondingID = null,
