@@ -61,12 +61,17 @@ namespace QuaviNia.XTime.Store.Tasks
                 }
             }
 
+            var jobs = GetJobs(configuration);
+            foreach (var job in jobs)
+            {
+                services.AddTransient(job.JobType);
+            }
+
             services.AddQuartz(q =>
             {
-                foreach (var job in GetJobs(configuration))
+                foreach (var job in jobs)
                 {
                     var jobKey = new JobKey(job.Name);
-                    services.AddTransient(job.JobType);
                     q.AddJob(job.JobType, jobKey, j => j.UsingJobData("JobParam", job.JobParam ?? string.Empty));
                     q.AddTrigger(t => t.ForJob(jobKey).WithCronSchedule(job.Cron));
                 }
