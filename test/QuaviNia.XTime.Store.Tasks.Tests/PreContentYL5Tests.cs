@@ -27,7 +27,7 @@ namespace QuaviNia.XTime.Store.Tasks.Tests
         private static JobRun Deal() => new JobRun("PreContentDealJob", new { TenantId = JobRun.TenantId, ChannelId, ShowChannelId });
 
         private static string Page(string title, string address) =>
-            $"<h1 class=\"insit-title\">{title}<img src=\"v.png\"></h1><span class=\"address-txt\">地址：{address}</span>" +
+            $"<h1 class=\"insit-title\">{title}<img src=\"v.png\"></h1>" + (address == null ? "" : $"<span class=\"address-txt\">地址：{address}</span>") +
             "<span class=\"cell-name\">民办</span> <span class=\"cell-label\">机构性质</span>" +
             "<li data-img=\"https://img.yanglao5.com/1.jpg\"></li><li data-img=\"https://img.yanglao5.com/2.jpg\"></li>" +
             "<h2>服务内容</h2><div class=\"insit-sv\"><dl class=\"insit-sv-cell\"><dt class=\"sv-cell-hd\">医疗服务：</dt>" +
@@ -78,15 +78,18 @@ namespace QuaviNia.XTime.Store.Tasks.Tests
             byDetail.AddressDetail = "江苏省南京市2号";
             var byAddress = Store("乙", StoreStatus.Finish);
             byAddress.Address = "杭州市西湖区1号";
-            run.Seed(byDetail, byAddress, Store("夕阳红养老院", StoreStatus.Open));
-            Listing(("401", "南京某院", "江苏省南京市2号"), ("402", "杭州某院", "浙江省杭州市西湖区1号"), ("403", "夕阳红养老院", "浙江省宁波市3号"));
+            var withoutAddress = Store("丙", StoreStatus.Finish);
+            withoutAddress.Address = withoutAddress.AddressDetail = "";
+            run.Seed(byDetail, byAddress, withoutAddress, Store("夕阳红养老院", StoreStatus.Open));
+            Listing(("401", "南京某院", "江苏省南京市2号"), ("402", "杭州某院", "浙江省杭州市西湖区1号"), ("403", "夕阳红养老院", "浙江省宁波市3号"), ("404", "无址某院", null));
 
             await run.RunAsync();
 
             using var db = run.Db();
             var records = await db.Set<PreContents>().OrderBy(x => x.Code).ToListAsync();
-            Assert.Equal(new[] { "YL5401", "YL5402" }, records.Select(x => x.Code));
-            Assert.Equal(new Guid?[] { byDetail.Id, byAddress.Id }, records.Select(x => x.CorrespondingID));
+            Assert.Equal(new[] { "YL5401", "YL5402", "YL5404" }, records.Select(x => x.Code));
+            Assert.Equal(new Guid?[] { byDetail.Id, byAddress.Id, null }, records.Select(x => x.CorrespondingID));
+            Assert.Equal(PreContentStatus.新增, records[2].Status);
         }
 
         private static (Stores Store, PreContents Record) SeedConfirmed(JobRun run, string storeImage)

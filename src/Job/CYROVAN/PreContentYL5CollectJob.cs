@@ -217,12 +217,11 @@ namespace QuaviNia.XTime.Store.Tasks.Job.CYROVAN
                     // address is cut after "省" when that character is present. For example,
                     // "浙江省杭州市…" becomes "杭州市…".
                     var store = await _storesRepository.FirstOrDefaultAsync(x => x.Name.ToLower() == title.Trim().ToLower());
-                    if (store == null && !string.IsNullOrEmpty(title))
+                    if (store == null && !string.IsNullOrEmpty(diZhi))
                     {
                         store = await _storesRepository.FirstOrDefaultAsync(x => x.AddressDetail == diZhi);
                         if (store == null)
                         {
-                            // diZhi is empty when the address pattern doesn't match the page.
                             if (diZhi.IndexOf("省") > -1)
                             {
                                 diZhi= diZhi.Substring(diZhi.IndexOf("省") + 1);
