@@ -9,6 +9,7 @@ using QuaviNia.XTime.Store.Store;
 using QuaviNia.XTime.Store.User;
 using Volo.Abp.EntityFrameworkCore;
 using Volo.Abp.MultiTenancy;
+using Volo.Abp.Uow;
 
 namespace QuaviNia.XTime.EntityFrameworkCore
 {
@@ -39,17 +40,17 @@ namespace QuaviNia.XTime.EntityFrameworkCore
         }
     }
 
-    public class XTimeRepository<TEntity, TKey>(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, TEntity, TKey>(f) where TEntity : class;
-    public class RegionsRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, Regions, int>(f), IRegionsRepository;
-    public class CategoriesRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, Categories, Guid>(f), ICategoriesRepository;
-    public class SpecialitiesRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, Specialities, Guid>(f), ISpecialitiesRepository;
-    public class PreContentsRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, PreContents, Guid>(f), IPreContentsRepository;
-    public class PreContentInfosRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, PreContentInfos, Guid>(f), IPreContentInfosRepository;
-    public class StoresRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, Stores, Guid>(f), IStoresRepository;
-    public class StoreInfosRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, StoreInfos, Guid>(f), IStoreInfosRepository;
-    public class StoreCategoriesRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, StoreCategories, Guid>(f), IStoreCategoriesRepository;
-    public class StoreArticlesRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, QuaviNia.XTime.Store.Article.Articles, Guid>(f), QuaviNia.XTime.Store.Article.IStoreArticlesRepository;
-    public class ArticlesRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, Articles, Guid>(f), IArticlesRepository;
-    public class ArticleInfosRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, ArticleInfos, Guid>(f), IArticleInfosRepository;
-    public class PersonagesRepository(IDbContextFactory<XTimeDbContext> f) : EfCoreRepository<XTimeDbContext, Personages, Guid>(f), IPersonagesRepository;
+    public class XTimeRepository<TEntity, TKey>(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, TEntity, TKey>(f, u) where TEntity : class;
+    public class RegionsRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, Regions, int>(f, u), IRegionsRepository;
+    public class CategoriesRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, Categories, Guid>(f, u), ICategoriesRepository;
+    public class SpecialitiesRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, Specialities, Guid>(f, u), ISpecialitiesRepository;
+    public class PreContentsRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, PreContents, Guid>(f, u), IPreContentsRepository;
+    public class PreContentInfosRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, PreContentInfos, Guid>(f, u), IPreContentInfosRepository;
+    public class StoresRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, Stores, Guid>(f, u), IStoresRepository;
+    public class StoreInfosRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, StoreInfos, Guid>(f, u), IStoreInfosRepository;
+    public class StoreCategoriesRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, StoreCategories, Guid>(f, u), IStoreCategoriesRepository;
+    public class StoreArticlesRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, QuaviNia.XTime.Store.Article.Articles, Guid>(f, u), QuaviNia.XTime.Store.Article.IStoreArticlesRepository;
+    public class ArticlesRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, Articles, Guid>(f, u), IArticlesRepository;
+    public class ArticleInfosRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, ArticleInfos, Guid>(f, u), IArticleInfosRepository;
+    public class PersonagesRepository(IDbContextFactory<XTimeDbContext> f, UnitOfWorkManager u) : EfCoreRepository<XTimeDbContext, Personages, Guid>(f, u), IPersonagesRepository;
 }

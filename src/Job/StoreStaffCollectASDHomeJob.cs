@@ -85,7 +85,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job
             {
                 _logger.LogInformation($"-----机构员工采集开始！");
 
-                var jobParam = context.JobDetail.JobDataMap["JobParam"].ToString();
+                var jobParam = context.JobDetail.JobDataMap["JobParam"]?.ToString();
                 if (!string.IsNullOrEmpty(jobParam))
                 {
                     // If the JobParam is empty, the fields of the default-constructed args are
@@ -394,6 +394,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job
                             StoreId = store.Id
                         });
                     }
+                    await uow.CompleteAsync();
                 }
             }
             catch (Exception e)

@@ -1,11 +1,12 @@
 // Stand-in for ABP's EF Core integration (Volo.Abp.EntityFrameworkCore): rows of IMultiTenant
-// entities are written with the current tenant and read only under it; a repository saves at once
-// through a DbContext of its own, so parallel spiders never share one.
+// entities are written with the current tenant and read only under it; a repository works in the
+// current unit of work's DbContext (see Volo.Abp.Uow), or outside one in its own that saves at once.
 using System.Linq.Expressions;
 using System.Reflection;
 using Microsoft.EntityFrameworkCore;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.MultiTenancy;
+using Volo.Abp.Uow;
 
 namespace Volo.Abp.EntityFrameworkCore
 {
@@ -39,41 +40,56 @@ namespace Volo.Abp.EntityFrameworkCore
         }
     }
 
-    public class EfCoreRepository<TDbContext, TEntity, TKey>(IDbContextFactory<TDbContext> dbContextFactory)
+    public class EfCoreRepository<TDbContext, TEntity, TKey>(IDbContextFactory<TDbContext> dbContextFactory, UnitOfWorkManager unitOfWorkManager)
         : IRepository<TEntity, TKey> where TDbContext : DbContext where TEntity : class
     {
-        public async Task<TEntity> FirstOrDefaultAsync(Expression<Func<TEntity, bool>> predicate)
+        public Task<TEntity> FirstOrDefaultAsync(Expression<Func<TEntity, bool>> predicate)
         {
-            await using var dbContext = await dbContextFactory.CreateDbContextAsync();
-            return await dbContext.Set<TEntity>().FirstOrDefaultAsync(predicate);
+            return UseAsync(x => x.Set<TEntity>().FirstOrDefaultAsync(predicate), false);
         }
 
-        public async Task<List<TEntity>> GetListAsync()
+        public Task<List<TEntity>> GetListAsync()
         {
-            await using var dbContext = await dbContextFactory.CreateDbContextAsync();
-            return await dbContext.Set<TEntity>().ToListAsync();
+            return UseAsync(x => x.Set<TEntity>().ToListAsync(), false);
         }
 
-        public async Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate)
+        public Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate)
         {
-            await using var dbContext = await dbContextFactory.CreateDbContextAsync();
-            return await dbContext.Set<TEntity>().Where(predicate).ToListAsync();
+            return UseAsync(x => x.Set<TEntity>().Where(predicate).ToListAsync(), false);
         }
 
-        public async Task<TEntity> InsertAsync(TEntity entity, bool autoSave = false)
+        public Task<TEntity> InsertAsync(TEntity entity, bool autoSave = false)
         {
-            await using var dbContext = await dbContextFactory.CreateDbContextAsync();
-            dbContext.Add(entity);
-            await dbContext.SaveChangesAsync();
-            return entity;
+            return UseAsync(x => Task.FromResult(x.Add(entity).Entity), autoSave);
         }
 
-        public async Task<TEntity> UpdateAsync(TEntity entity, bool autoSave = false)
+        public Task<TEntity> UpdateAsync(TEntity entity, bool autoSave = false)
         {
-            await using var dbContext = await dbContextFactory.CreateDbContextAsync();
-            dbContext.Update(entity);
-            await dbContext.SaveChangesAsync();
-            return entity;
+            return UseAsync(x => Task.FromResult(x.Update(entity).Entity), autoSave);
+        }
+
+        /// <summary>
+        /// In a unit of work the call uses its DbContext and saves only for autoSave; outside one it
+        /// uses a DbContext of its own and saves at once.
+        /// </summary>
+        private async Task<TResult> UseAsync<TResult>(Func<TDbContext, Task<TResult>> action, bool autoSave)
+        {
+            var unitOfWork = unitOfWorkManager.Current;
+            if (unitOfWork != null)
+            {
+                var dbContext = await unitOfWork.GetDbContextAsync(dbContextFactory);
+                var result = await action(dbContext);
+                if (autoSave)
+                {
+                    await dbContext.SaveChangesAsync();
+                }
+                return result;
+            }
+
+            await using var ownDbContext = await dbContextFactory.CreateDbContextAsync();
+            var ownResult = await action(ownDbContext);
+            await ownDbContext.SaveChangesAsync();
+            return ownResult;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace QuaviNia.XTime.Store.Tasks.Tests
 
         private static JobRun Collect(params string[] keywords) => new JobRun("PreContentYangShiWangCollectJob", new
         {
-            TenantId = JobRun.TenantId, ChannelId, TaskCount = 1, CodePre = "CCTV", StartPageIndex = 1, EndPageIndex = 1, SourceSiteId, Keywords = keywords
+            TenantId = JobRun.TenantId, ChannelId, TaskCount = 3, CodePre = "CCTV", StartPageIndex = 1, EndPageIndex = 1, SourceSiteId, Keywords = keywords
         });
 
         private static string Block(string id) =>
@@ -27,11 +27,11 @@ namespace QuaviNia.XTime.Store.Tasks.Tests
             $"<div class=\"info1\">央视网 | 2026年12月01日 10:30</div>{body}";
 
         [Fact]
-        public async Task Collect_writes_each_search_result_as_a_confirmed_pending_record()
+        public async Task Collect_writes_each_search_result_once_as_a_confirmed_pending_record()
         {
             using var run = Collect("养老");
             SitePages.Add("search.cctv.com/search.php?qtext=养老&sort=relevance&type=web&vtime=&datepid=1&channel=&page=1",
-                $"<!-- 20180523开始 -->{Block("ARTIa")}<!-- 20180523结束 --><!-- 20180523开始 -->{Block("ARTIb")}<!-- 20180523结束 -->");
+                string.Concat(new[] { "ARTIa", "ARTIb", "ARTIa" }.Select(id => $"<!-- 20180523开始 -->{Block(id)}<!-- 20180523结束 -->")));
             SitePages.Add("news.cctv.com/2026/12/01/ARTIa.shtml", Article("甲新闻", ""));
             SitePages.Add("news.cctv.com/2026/12/01/ARTIb.shtml", Article("乙新闻", ""));
 
@@ -53,15 +53,19 @@ namespace QuaviNia.XTime.Store.Tasks.Tests
             Assert.Empty(SitePages.Requests);
         }
 
+        private static JobRun Deal() => new JobRun("PreContentYangShiWangDealJob", new { TenantId = JobRun.TenantId, ChannelId });
+
+        private static string Body(string title) => Block("ARTIa") + Article(title, "<!--repaste.body.begin--><p>正文</p><!--repaste.body.end-->");
+
         [Fact]
         public async Task Deal_turns_records_with_a_body_into_tagged_articles_and_leaves_the_rest_undealt()
         {
-            using var run = new JobRun("PreContentYangShiWangDealJob", new { TenantId = JobRun.TenantId, ChannelId });
+            using var run = Deal();
             var siteId = Guid.NewGuid();
             var withBody = new PreContents { Id = Guid.NewGuid(), ChannelId = ChannelId, Code = "CCTVARTIa", Status = PreContentStatus.Confirmed, DealStatus = DealStatus.UnDeal };
             var withoutBody = new PreContents { Id = Guid.NewGuid(), ChannelId = ChannelId, Code = "CCTVARTIb", Status = PreContentStatus.Confirmed, DealStatus = DealStatus.UnDeal };
             run.Seed(new Channels { Id = ChannelId, SiteId = siteId }, withBody, withoutBody,
-                new PreContentInfos { PreContentId = withBody.Id, Content = Block("ARTIa") + Article("甲新闻", "<!--repaste.body.begin--><p>正文</p><!--repaste.body.end-->") },
+                new PreContentInfos { PreContentId = withBody.Id, Content = Body("甲新闻") },
                 new PreContentInfos { PreContentId = withoutBody.Id, Content = Block("ARTIb") + Article("乙新闻", "") });
 
             await run.RunAsync();
@@ -75,6 +79,25 @@ namespace QuaviNia.XTime.Store.Tasks.Tests
             Assert.Equal(new[] { "养老", "社区" }, (await db.Set<ArticleTags>().Where(x => x.ArticleId == article.Id).ToListAsync()).Select(x => x.TagName).Order());
             var records = await db.Set<PreContents>().OrderBy(x => x.Code).ToListAsync();
             Assert.Equal(new[] { DealStatus.DealSuccessful, DealStatus.UnDeal }, records.Select(x => x.DealStatus));
+        }
+
+        [Fact]
+        public async Task Item_whose_tags_fail_keeps_no_article_and_stays_undealt()
+        {
+            using var run = Deal();
+            var record = new PreContents { Id = Guid.NewGuid(), ChannelId = ChannelId, Code = "CCTVARTIa", Status = PreContentStatus.Confirmed, DealStatus = DealStatus.UnDeal };
+            run.Seed(new Channels { Id = ChannelId, SiteId = Guid.NewGuid() }, record, new PreContentInfos { PreContentId = record.Id, Content = Body("甲新闻") });
+            using (var db = run.Db())
+            {
+                await db.Database.ExecuteSqlRawAsync("CREATE TRIGGER TagsDown BEFORE INSERT ON ArticleTags BEGIN SELECT RAISE(ABORT, 'tags down'); END");
+            }
+
+            await run.RunAsync();
+
+            using var check = run.Db();
+            Assert.Empty(await check.Set<Articles>().ToListAsync());
+            Assert.Empty(await check.Set<ArticleInfos>().ToListAsync());
+            Assert.Equal(DealStatus.UnDeal, (await check.Set<PreContents>().SingleAsync()).DealStatus);
         }
     }
 }

@@ -142,10 +142,9 @@ public class PreContentDealJob(
         try
         {
             logger.LogInformation($"-----养老网yanglao5.com内容处理开始！");
-            // The JobParam key must exist in the job data map. A missing key throws here, which
-            // lands in the catch. An empty value keeps the default args, whose ChannelId is empty,
-            // so the run stops below.
-            string jobParam = context.JobDetail.JobDataMap["JobParam"].ToString();
+            // A missing or empty JobParam keeps the default args, whose ChannelId is empty, so the
+            // run stops below.
+            string jobParam = context.JobDetail.JobDataMap["JobParam"]?.ToString();
             if (!string.IsNullOrEmpty(jobParam))
             {
                 args = JsonHelper.Deserialize<PreContentDealJobArgs>(jobParam);
@@ -210,7 +209,7 @@ public class PreContentDealJob(
             {
                 // A new unit of work is started for each page, separate from the outer one opened
                 // in Execute.
-                using (unitOfWorkManager.Begin(new AbpUnitOfWorkOptions(), true))
+                using (var uow = unitOfWorkManager.Begin(new AbpUnitOfWorkOptions(), true))
                 {
                     // A page with no linked institution, a missing institution or no stored body
                     // is skipped without being marked done. It stays pending.
@@ -431,6 +430,7 @@ public class PreContentDealJob(
                     //更新待处理数据
                     content.SetDealStatus(DealStatus.Dealed);
                     await preContentsRepository.UpdateAsync(content);
+                    await uow.CompleteAsync();
                     Console.WriteLine($"{content.Id}:{content.Title},处理完成");
                 }
             }
@@ -457,7 +457,7 @@ public class PreContentDealJob(
                 // Unlike the other overload, the page body comes in with the DTO and is not loaded
                 // here. Photos do not create gallery articles, and the logo and status are left
                 // unchanged.
-                using (unitOfWorkManager.Begin(new AbpUnitOfWorkOptions(), true))
+                using (var uow = unitOfWorkManager.Begin(new AbpUnitOfWorkOptions(), true))
                 {
                     if (content.PreContent.CorrespondingID == null)
                     {
@@ -644,6 +644,7 @@ public class PreContentDealJob(
                         DealStatus.Dealed);
                     Console.WriteLine($"{content.PreContent.Id}:{content.PreContent.Title},处理完成");
                     preContent = await preContentsRepository.UpdateAsync(preContent);
+                    await uow.CompleteAsync();
                 }
             }
         }

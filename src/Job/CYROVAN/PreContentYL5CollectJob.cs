@@ -96,9 +96,9 @@ namespace QuaviNia.XTime.Store.Tasks.Job.CYROVAN
             try
             {
                 _logger.LogInformation("-----养老网yanglao5.com内容采集开始！");
-                // This throws if "JobParam" is missing from the job data. The catch below logs it,
-                // and the run ends.
-                string jobParam = context.JobDetail.JobDataMap["JobParam"].ToString();
+                // A missing or empty JobParam keeps the default args, whose empty ChannelId ends
+                // the run below.
+                string jobParam = context.JobDetail.JobDataMap["JobParam"]?.ToString();
                 if (!string.IsNullOrEmpty(jobParam))
                 {
                     args = JsonHelper.Deserialize<PreContentYL5CollectJobArgs>(jobParam);
@@ -177,7 +177,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.CYROVAN
         {
             try
             {
-                using (_unitOfWorkManager.Begin())
+                using (var uow = _unitOfWorkManager.Begin(requiresNew: true))
                 {
                     var storeId = _regexHelper.GetMaches(storeUrlPart, storeIdRegex, "text");
                     if (string.IsNullOrEmpty(storeId))
@@ -252,6 +252,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.CYROVAN
                         Url = detailUrl
                     };
                     var preContentDto = await _preContentsAdminAppService.InsertAsync(requestDto);
+                    await uow.CompleteAsync();
                 }
             }
             catch (Exception e)

@@ -66,7 +66,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.CYROVAN
         /// The lazy body stops at the first closing div after the heading. A section that contains
         /// nested divs is therefore cut short.
         /// </summary>
-        private readonly string descriptionRegex = "<h3>机构介绍：</h3>[\\s]*(?<text>[\\w\\W]*?)[\\s](&nbsp;)*?[\\s]*</div>";
+        private readonly string descriptionRegex = "<h3>机构介绍：</h3>[\\s]*(?<text>[\\w\\W]*?)[\\s]*(&nbsp;)*?[\\s]*</div>";
         private readonly string descriptionRegex1 = "<h3>服务项目：</h3>[\\s]*(?<text>[\\w\\W]*?)[\\s]*(&nbsp;)*?[\\s]*</div>";
         private readonly string descriptionRegex2 = "<h3>收费标准：</h3>[\\s]*(?<text>[\\w\\W]*?)[\\s]*(&nbsp;)*?[\\s]*</div>";
         private readonly string descriptionRegex3 = "<h3>入住须知：</h3>[\\s]*(?<text>[\\w\\W]*?)[\\s]*(&nbsp;)*?[\\s]*</div>";
@@ -115,9 +115,9 @@ IStoresAdminAppService storesAdminAppService)
             {
                 _logger.LogInformation("-----幸福老年机构采集开始！");
 
-                // The job data map must contain the key "JobParam". An empty value leaves args at
-                // its default instance, which then fails the ChannelId check.
-                var jobParam = context.JobDetail.JobDataMap["JobParam"].ToString();
+                // A missing or empty JobParam leaves args at its default instance, which then fails
+                // the ChannelId check.
+                var jobParam = context.JobDetail.JobDataMap["JobParam"]?.ToString();
                 if (!string.IsNullOrEmpty(jobParam))
                 {
                     args = JsonHelper.Deserialize<StoreCollectJobArgs>(jobParam);
@@ -400,6 +400,7 @@ IStoresAdminAppService storesAdminAppService)
                 };
 
                 var storeDto = await _storesAdminAppService.InsertAsync(storeInsertDto);
+                await unitOfWork.CompleteAsync();
             }
             catch (Exception e)
             {

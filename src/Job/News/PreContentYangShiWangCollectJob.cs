@@ -109,7 +109,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
             {
                 _logger.LogInformation("-----央视网新闻内容采集开始！");
                 //入参
-                var jobParam = context.JobDetail.JobDataMap["JobParam"].ToString();
+                var jobParam = context.JobDetail.JobDataMap["JobParam"]?.ToString();
                 if (!string.IsNullOrEmpty(jobParam))
                 {
                     // Without a JobParam entry the defaults from the field initializer stay in
@@ -146,7 +146,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
                     for (var i = args.EndPageIndex; i >= args.StartPageIndex; i--)
                     {
                         //1.获取当前页数据
-                        var pageUrl = $"https://search.cctv.com/search.php?qtext={keyword}&sort=relevance&type=web&vtime=&datepid=1&channel=&page={i}";
+                        var pageUrl = $"https://search.cctv.com/search.php?qtext={Uri.EscapeDataString(keyword)}&sort=relevance&type=web&vtime=&datepid=1&channel=&page={i}";
                         var html = CYROVANCommonFunctions.GetRequest(pageUrl);
                         if (string.IsNullOrEmpty(html))
                         {
@@ -208,7 +208,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
             // site, otherwise fetches the detail page and saves a pre-content.
             try
             {
-                using (_unitOfWorkManager.Begin(
+                using (var uow = _unitOfWorkManager.Begin(
                             requiresNew: true
                             ))
                 {
@@ -218,9 +218,19 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
                     {
                         return;
                     }
-                    // Example: CodePre "cctv_" and id "ARTI123" give the code "cctv_ARTI123". Two
-                    // tasks holding the same id can both pass the lookup before either inserts.
+                    // Example: CodePre "cctv_" and id "ARTI123" give the code "cctv_ARTI123". A code
+                    // is taken by one task of the run only, so two blocks of the same article cannot
+                    // both pass the lookup before either inserts.
                     var code = args.CodePre + newsId;
+                    lock (codes)
+                    {
+                        if (codes.Contains(code))
+                        {
+                            _logger.LogInformation($"-----已采集{code}");
+                            return;
+                        }
+                        codes.Add(code);
+                    }
                     var preContent = await _preContentsRepository.FirstOrDefaultAsync(x => x.Code == code && x.SourceSiteId == args.SourceSiteId);
                     if (preContent != null)//已经采集
                     {
@@ -265,6 +275,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
                         Url = detailUrl,
                     };
                     var preContentDto = await _preContentsAdminAppService.InsertAsync(requestDto);
+                    await uow.CompleteAsync();
                 }
             }
             catch (Exception e)

@@ -142,7 +142,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
             {
                 _logger.LogInformation("-----央视网新闻内容处理开始！");
                 //入参
-                var jobParam = context.JobDetail.JobDataMap["JobParam"].ToString();
+                var jobParam = context.JobDetail.JobDataMap["JobParam"]?.ToString();
                 if (!string.IsNullOrEmpty(jobParam))
                 {
                     args = JsonHelper.Deserialize<PreContentYangShiWangDealJobArgs>(jobParam);
@@ -201,8 +201,8 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
                 Console.WriteLine($"{content.Id}:{content.Title},开始处理");
                 try
                 {
-                    using (_unitOfWorkManager.Begin(
-                         requiresNew: true
+                    using (var uow = _unitOfWorkManager.Begin(
+                         requiresNew: true, isTransactional: true
                          ))
                     {
                         var contentInfo = await _preContentInfosRepository.FirstOrDefaultAsync(x => x.PreContentId == content.Id);
@@ -243,7 +243,8 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
                           , rand.Next(1, 5000), rand.Next(1, 5000), rand.Next(1, 5000), ArticleStatus.Publish
                           , false, false, publicDateTime);
                         // Saves immediately so article.Id and SiteId are set before the info and
-                        // tag rows that depend on them are created.
+                        // tag rows that depend on them are created. The item's unit of work is one
+                        // transaction, so if a later step throws, the article is rolled back too.
                         article = await _articlesRepository.InsertAsync(article, true);
                         //2.4创建文章详情
                         var articleInfo = await _articleInfosManager.CreateAsync(article.Id, description);
@@ -264,6 +265,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
                         //2.6预抓取数据转换成功
                         content.SetDealStatus(DealStatus.DealSuccessful);
                         await _preContentsRepository.UpdateAsync(content, true);
+                        await uow.CompleteAsync();
                         Console.WriteLine($"{content.Id}:{content.Title},处理完成");
                     }
                 }
