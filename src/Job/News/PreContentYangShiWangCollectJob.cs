@@ -21,7 +21,6 @@ using QuaviNia.XTime.Store.Site;
 using QuaviNia.XTime.Store.Store;
 using QuaviNia.XTime.Store.Store.Manager;
 using QuaviNia.XTime.Store.Tasks.News.Dtos;
-using IGeographyRepository = QuaviNia.XTime.Site.Common.IRegionsRepository;
 
 namespace QuaviNia.XTime.Store.Tasks.Job.News
 {
@@ -37,7 +36,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
         private readonly ICurrentTenant _currentTenant;
         private readonly UnitOfWorkManager _unitOfWorkManager;
 
-        private readonly IGeographyRepository _regionsRepository;
+        private readonly IRegionsRepository _regionsRepository;
         private readonly StoresManager _storesManager;
         private readonly IStoresRepository _storesRepository;
         private readonly ICategoriesRepository _categoriesRepository;
@@ -72,7 +71,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
         public PreContentYangShiWangCollectJob(ILogger<PreContentYangShiWangCollectJob> logger,
             ICurrentTenant currentTenant,
             UnitOfWorkManager unitOfWorkManager,
-            IGeographyRepository regionsRepository,
+            IRegionsRepository regionsRepository,
             StoresManager storesManager,
             IStoresRepository storesRepository,
             ICategoriesRepository categoriesRepository,
