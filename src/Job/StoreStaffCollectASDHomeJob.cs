@@ -41,7 +41,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job
 
         TenantConfiguration _tenant = new TenantConfiguration();
 
-        private readonly string newsIdRegex = "list-dot-img\"><a.*?/rwdetail_(?<text>.*?).html\"";
+        private readonly string personageIdRegex = "list-dot-img\"><a.*?/rwdetail_(?<text>.*?).html\"";
         private readonly string detailTitleRegex = "<h1.*?>(?<text>.*?)<span>简介</span></h1>";
         private readonly string categoryRegex = "人物性质：</span>[\\s]*(?<text>.*?)[\\s]*</dd>";
         private readonly string storeIdRegex = "所属单位：</span><a href=\".*?/jgdetail_(?<text>.*?).html\"";
@@ -133,7 +133,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job
                             return;
                         }
 
-                        List<string> personageIds = _regexHelper.GetMachesList(pageHtml, newsIdRegex, "text");
+                        List<string> personageIds = _regexHelper.GetMachesList(pageHtml, personageIdRegex, "text");
 
                         if (!personageIds.Any())
                         {
@@ -201,8 +201,8 @@ namespace QuaviNia.XTime.Store.Tasks.Job
                         return;
                     }
 
-                    string newsUrl = $"https://www.asd-home.cn/rwdetail_{personageId}.html";
-                    string detailHtml = ASDHomeCommonFunctions.AHGetRequest(newsUrl);
+                    string detailUrl = $"https://www.asd-home.cn/rwdetail_{personageId}.html";
+                    string detailHtml = ASDHomeCommonFunctions.AHGetRequest(detailUrl);
 
                     if (string.IsNullOrEmpty(detailHtml))
                     {
@@ -259,12 +259,12 @@ namespace QuaviNia.XTime.Store.Tasks.Job
                         // The stored file path is tenant name, then store/person, then the publish
                         // date as yyyy/MM/dd folders, then a new Guid. The Guid keeps names unique
                         // when several people share a date.
-                        string url = $"{_tenant.Name}/store/person/{publish}/" + Guid.NewGuid().ToString();
+                        string fileName = $"{_tenant.Name}/store/person/{publish}/" + Guid.NewGuid().ToString();
                         var uploadFileResponse = await _fileServersAdminAppService.DownloadRemoteFile(new DownloadRemoteFileRequest
                         {
                             ApplicationClientId = args.ApplicationClientId,
                             RemoteFileUrl = imgUri,
-                            FileName = url
+                            FileName = fileName
                         });
 
                         if (uploadFileResponse != null)
@@ -348,13 +348,13 @@ namespace QuaviNia.XTime.Store.Tasks.Job
 
                     _logger.LogInformation($"+++++++++++++++++++staff add start+++++++++++++++++++++");
 
-                    var personages = await _personagesAdminAppService.CreateAsync(new PersonagesCreateDto
+                    var personage = await _personagesAdminAppService.CreateAsync(new PersonagesCreateDto
                     {
                         CategoryIds = categoryIds,
                         ChannelId = args.PersonageChannelId,
-                        CityId = store == null ? 0 : (int)store.CityId,
-                        CountyId = store == null ? 0 : (int)store.CountyId,
-                        ProvinceId = store == null ? 0 : (int)store.ProvinceId,
+                        CityId = store == null ? 0 : store.CityId,
+                        CountyId = store == null ? 0 : store.CountyId,
+                        ProvinceId = store == null ? 0 : store.ProvinceId,
                         Code = personageCode,
                         Description = description,
                         Image = imgStr,
@@ -382,11 +382,11 @@ namespace QuaviNia.XTime.Store.Tasks.Job
                     {
                         await _staffInfosAdminAppService.InsertAsync(new StaffInfosCreateDto
                         {
-                            Avatar = personages.Thumb,
+                            Avatar = personage.Thumb,
                             Desctription = description,
                             IsShow = true,
                             Name = title,
-                            PersonageId = personages.Id,
+                            PersonageId = personage.Id,
                             Position = string.Empty,
                             Sort = 0,
                             Synopsis = synopsis,
