@@ -99,7 +99,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job
                     return;
                 }
 
-                if (args.PersonageChannelId == Guid.Empty||args.PersonageChannelId == Guid.Empty)
+                if (args.PersonageChannelId == Guid.Empty)
                 {
                     _logger.LogInformation($"近期机构采集入参异常,ChannelId为空");
                     return;

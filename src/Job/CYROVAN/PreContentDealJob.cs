@@ -172,7 +172,6 @@ public class PreContentDealJob(
                 // Categories are loaded once per run and used to match the type text of every
                 // page. Categories added during the run are not seen until the next run.
                 categories = await categoriesRepository.GetListAsync(x => x.ChannelId == args.ChannelId);
-                List<Task> taskList = new List<Task>();
                 // Only pages that editors confirmed and that are still WaitDeal are picked up.
                 // Pages that are skipped or fail keep WaitDeal and are tried again on the next
                 // run.

@@ -120,7 +120,6 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
             _storesAdminAppService = storesAdminAppService;
             _preContentsRepository = preContentsRepository;
             _preContentsAdminAppService = preContentsAdminAppService;
-            _preContentInfosRepository = preContentInfosRepository;
             // Each article is read from this repository's stored content, found by PreContentId,
             // and not from PreContents itself.
             _preContentInfosRepository = preContentInfosRepository;
@@ -168,7 +167,6 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
                     // Categories are loaded into the field here, but the conversion below does not
                     // read them.
                     categories = await _categoriesRepository.GetListAsync(x => x.ChannelId == args.ChannelId);
-                    List<Task> taskList = new List<Task>();
 
                     // The filter matches the Confirmed/UnDeal state that the collect job writes,
                     // so a successful item is not picked up again on a later run.
