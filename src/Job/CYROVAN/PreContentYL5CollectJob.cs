@@ -135,8 +135,7 @@ namespace QuaviNia.XTime.Store.Tasks.Job.CYROVAN
                         continue;
                     }
                     // Listing pages are walked from the last page down, and each page's entries
-                    // are reversed, so the oldest homes are fetched first. The existing trailing
-                    // comment only gives the reason for the reverse.
+                    // are reversed, so the oldest homes are fetched first.
                     pageStores.Reverse();////爬取时间间隔越来越短，防止爬到的记录都是已经存在的
                     using (_unitOfWorkManager.Begin())
                     {

@@ -167,11 +167,11 @@ namespace QuaviNia.XTime.Store.Tasks.Job.News
                                 requiresNew: true
                                 ))
                         {
-                            foreach (var newBlockPart in pageNews)
+                            foreach (var newsBlockPart in pageNews)
                             {
                                 // Each block runs on a pool thread, but all tasks share the same
                                 // helper and repository instances and the args field.
-                                taskList.Add(Task.Run(() => NewsSpider(newBlockPart)));
+                                taskList.Add(Task.Run(() => NewsSpider(newsBlockPart)));
                                 // Caps in-flight tasks at TaskCount. Since Count then stays near
                                 // the limit, the check fires again after each new task is added. A
                                 // TaskCount of 0 or less makes it wait after every add, so blocks
